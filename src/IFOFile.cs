@@ -3,8 +3,6 @@ using System.IO;
 
 namespace IFOInfo
 {
-	public enum ChapterFormat { HMS, Frames };
-
 	/// <summary>
 	/// Parses a title-set information file from an in-memory copy. All reads are big-endian and
 	/// addressed by 2048-byte sector plus byte offset. Any read past the end throws, and
