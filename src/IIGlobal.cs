@@ -43,7 +43,7 @@ namespace IFOInfo
 		/// </summary>
 		public static string GetVersion () 
 		{
-			return Process.GetCurrentProcess().MainModule.FileVersionInfo.ProductVersion;
+			return FileVersionInfo.GetVersionInfo(typeof(IIGlobal).Assembly.Location).ProductVersion;
 		}
 	}
 }
