@@ -209,9 +209,7 @@ namespace IFOInfo
 		/// <param name="args">Parameters to substitute into the text.</param>
 		public void AddError (string format, params string[] args) 
 		{
-			// Messages are joined with no separator or newline between them, so several errors end
-			// up on one line.
-			m_sErrors += "Error: " + String.Format(format, args);
+			m_sErrors += "Error: " + String.Format(format, args) + "\n";
 			m_bValid = false;
 		}
 
@@ -220,7 +218,7 @@ namespace IFOInfo
 		/// </summary>
 		public void AddWarning (string format, params string[] args) 
 		{
-			m_sErrors += "Warning: " + String.Format(format, args);
+			m_sErrors += "Warning: " + String.Format(format, args) + "\n";
 		}
 
 		/// <summary>
