@@ -610,7 +610,7 @@ namespace IFOInfo
 			pgc.iCellPlaybackIT_Start		= ShortAt(iSector, iOffset + 232);
 			pgc.iCellPositionIT_Start		= ShortAt(iSector, iOffset + 234);
 
-			pgc.pgcCommandTable = ParseCommandTable(iSector, pgc.iCommandTable_Start + iOffset);
+			pgc.pgcCommandTable = ParseCommandTable(iSector, pgc.iCommandTable_Start == 0 ? 0 : pgc.iCommandTable_Start + iOffset);
 			// The program map has one byte per program, giving the first cell of each program.
 			pgc.baPGCProgramMap = ParseProgramMap(iSector, pgc.iProgramMap_Start + iOffset, pgc.bNumPrograms);
 			pgc.cellPlaybackIT = ParseCellPlaybackIT(iSector, pgc.iCellPlaybackIT_Start + iOffset, pgc.bNumCells);
