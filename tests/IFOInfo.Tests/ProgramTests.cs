@@ -108,6 +108,7 @@ namespace IFOInfo.Tests
 
 		private const string sChain1 = "[Chapters]\n1=0 Chapter 1\n2=1451 Chapter 2\n3=30222 Chapter 3\n";
 		private const string sChain3 = "[Chapters]\n1=0 Chapter 1\n2=2877 Chapter 2\n3=5754 Chapter 3\n4=8631 Chapter 4\n";
+		private const string sDefaultRun = "[Program Chain 1]\n" + sChain1 + "\n[Program Chain 3]\n" + sChain3 + "\n";
 
 		[Fact]
 		public void NoArgumentsPrintsUsage()
@@ -120,7 +121,7 @@ namespace IFOInfo.Tests
 		[Fact]
 		public void DefaultRunListsChainsWithThreeChaptersInFrames()
 		{
-			Assert.Equal("[Program Chain 1]\n" + sChain1 + "\n[Program Chain 3]\n" + sChain3 + "\n", Run(m_sFile));
+			Assert.Equal(sDefaultRun, Run(m_sFile));
 		}
 
 		[Fact]
@@ -179,7 +180,7 @@ namespace IFOInfo.Tests
 			Assert.StartsWith("Invalid VTS PGCIT format [", Run(sMissing));
 
 			Assert.Equal("Warning: Unknown option: -x\nWarning: Ignoring extra command line arguments\n" +
-				"[Program Chain 1]\n" + sChain1 + "\n[Program Chain 3]\n" + sChain3 + "\n", Run("-x", m_sFile, "extra"));
+				sDefaultRun, Run("-x", m_sFile, "extra"));
 		}
 
 		/// <summary>
