@@ -612,9 +612,9 @@ namespace IFOInfo
 
 			pgc.pgcCommandTable = ParseCommandTable(iSector, pgc.iCommandTable_Start == 0 ? 0 : pgc.iCommandTable_Start + iOffset);
 			// The program map has one byte per program, giving the first cell of each program.
-			pgc.baPGCProgramMap = ParseProgramMap(iSector, pgc.iProgramMap_Start + iOffset, pgc.bNumPrograms);
-			pgc.cellPlaybackIT = ParseCellPlaybackIT(iSector, pgc.iCellPlaybackIT_Start + iOffset, pgc.bNumCells);
-			pgc.cellPositionIT = ParseCellPositionIT(iSector, pgc.iCellPositionIT_Start + iOffset, pgc.bNumCells);
+			pgc.baPGCProgramMap = ParseProgramMap(iSector, pgc.iProgramMap_Start == 0 ? 0 : pgc.iProgramMap_Start + iOffset, pgc.bNumPrograms);
+			pgc.cellPlaybackIT = ParseCellPlaybackIT(iSector, pgc.iCellPlaybackIT_Start == 0 ? 0 : pgc.iCellPlaybackIT_Start + iOffset, pgc.bNumCells);
+			pgc.cellPositionIT = ParseCellPositionIT(iSector, pgc.iCellPositionIT_Start == 0 ? 0 : pgc.iCellPositionIT_Start + iOffset, pgc.bNumCells);
 			
 			return pgc;
 		}

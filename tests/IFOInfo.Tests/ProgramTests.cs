@@ -145,6 +145,13 @@ namespace IFOInfo.Tests
 		{
 			Assert.Equal("[Chapters]\n1=0 Chapter 1\n2=7193 Chapter 2\n", Run("-p", "2", m_sFile));
 			Assert.Equal("Error:  Could not locate program chain 7\n", Run("-p", "7", m_sFile));
+
+			// A program map start of 0 means the chain has no program map, so no chapters.
+			byte[] data = File.ReadAllBytes(m_sFile);
+			int iPGC = 2048 + (data[2048 + 8 + 24 + 6] << 8 | data[2048 + 8 + 24 + 7]);
+			data[iPGC + 0xE6] = data[iPGC + 0xE7] = 0;
+			File.WriteAllBytes(m_sFile, data);
+			Assert.Equal("[Chapters]\n", Run("-p", "3", m_sFile));
 		}
 
 		[Fact]
