@@ -116,9 +116,8 @@ namespace IFOInfo
 				}
 
 				// Make sure we have a legit option.
-				string str = args[iArg].Substring(0, 1);
-				// An empty argument would make Substring(0, 1) throw, so every argument is assumed
-				// to have at least one character. Both "-" and "/" start a switch.
+				string str = args[iArg].Length > 0 ? args[iArg].Substring(0, 1) : "";
+				// An empty argument is not a switch. Both "-" and "/" start a switch.
 				if ( "-" == str || "/" == str )
 				{
 					// Several letters can share one switch, as in "-chl". Only the last
