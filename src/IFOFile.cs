@@ -806,9 +806,10 @@ namespace IFOInfo
 			}
 			m_M_C_ADT.iNumVOBs				= ShortAt(iSector, 0);
 			m_M_C_ADT.iCADT_End				= IntAt(iSector, 4);
-			// The entry count is worked out from the end address. Entries are 12 bytes after an
-			// 8-byte header, so an end value of 43 gives (43 - 8) / 12 = 2 entries.
-			m_M_C_ADT.cellAddressTable		= ParseCellAddressTable(iSector, 8, (m_M_C_ADT.iCADT_End - 8)/ 12);
+			// The entry count is worked out from the end address, the table's last byte. Entries
+			// are 12 bytes after an 8-byte header, so an end value of 43 gives (43 - 7) / 12 = 3
+			// entries.
+			m_M_C_ADT.cellAddressTable		= ParseCellAddressTable(iSector, 8, (m_M_C_ADT.iCADT_End - 7)/ 12);
 		}
 
 		private CellAddress[] ParseCellAddressTable(int iSector, int iOffset, int iCount)
@@ -832,9 +833,9 @@ namespace IFOInfo
 			}
 
 			m_M_VOBU_ADMAP.iVOBU_ADMAP_End	= IntAt(iSector, 0);
-			// The start sectors run from byte 4 up to the end address, 4 bytes each. For example,
-			// an end of 15 gives (15 - 4) / 4 = 2 entries.
-			m_M_VOBU_ADMAP.iaVOBU_Start		= IntsAt(iSector, 4, (m_M_VOBU_ADMAP.iVOBU_ADMAP_End-4) / 4);
+			// The start sectors run from byte 4 up to and including the end address, 4 bytes each.
+			// For example, an end of 15 gives (15 - 3) / 4 = 3 entries.
+			m_M_VOBU_ADMAP.iaVOBU_Start		= IntsAt(iSector, 4, (m_M_VOBU_ADMAP.iVOBU_ADMAP_End-3) / 4);
 		}
 
 		private void Parse_C_ADT(int iSector)
@@ -846,7 +847,7 @@ namespace IFOInfo
 			
 			m_C_ADT.iNumVOBs				= ShortAt(iSector, 0);
 			m_C_ADT.iCADT_End				= IntAt(iSector, 4);
-			m_C_ADT.cellAddressTable		= ParseCellAddressTable(iSector, 8, (m_C_ADT.iCADT_End-8) / 12);
+			m_C_ADT.cellAddressTable		= ParseCellAddressTable(iSector, 8, (m_C_ADT.iCADT_End-7) / 12);
 		}
 
 		private void Parse_VOBU_ADMAP(int iSector)
@@ -856,7 +857,7 @@ namespace IFOInfo
 				return;
 			}
 			m_VOBU_ADMAP.iVOBU_ADMAP_End	= IntAt(iSector, 0);
-			m_VOBU_ADMAP.iaVOBU_Start		= IntsAt(iSector, 4, (m_VOBU_ADMAP.iVOBU_ADMAP_End-4) / 4);
+			m_VOBU_ADMAP.iaVOBU_Start		= IntsAt(iSector, 4, (m_VOBU_ADMAP.iVOBU_ADMAP_End-3) / 4);
 		}
 		#endregion	// End of file functions
 	}	// End of public class IFOFile
