@@ -199,14 +199,14 @@ namespace IFOInfo
 		}
 
 		/// <summary>
-		/// The input packs hours, minutes, seconds and frames as four BCD bytes, high to low. Only
-		/// the low 6 bits of the frame byte are used, at 30 frames per second. For example,
-		/// 0x01234515 gives 1 h, 23 min, 45 s and 15 frames, which is 3600000 + 1380000 + 45000 +
-		/// 500 = 5025500 ms.
+		/// The input packs hours, minutes, seconds and frames as four BCD bytes, high to low. The
+		/// low 6 bits of the frame byte are the frames; its top 2 bits are the rate, 01 for 25
+		/// frames per second, else 30. For example, 0x01234515 gives 1 h, 23 min, 45 s and 15
+		/// frames, which is 3600000 + 1380000 + 45000 + 500 = 5025500 ms.
 		/// </summary>
 		private int TimeInMS(int iTime)
 		{
-			int ms = FromBCD(iTime % 0x40) * 1000 / 30;
+			int ms = FromBCD(iTime % 0x40) * 1000 / ((iTime & 0xC0) == 0x40 ? 25 : 30);
 			ms += FromBCD((iTime / 0x100) % 0x100) * 1000;
 			ms += FromBCD((iTime / 0x10000) % 0x100) * 60 * 1000;
 			ms += FromBCD((iTime / 0x1000000)) * 3600 * 1000;

@@ -44,7 +44,7 @@ namespace IFOInfo.Tests
 			int[][] times =
 			{
 				new[] { 0x00000100, 0x00000100, 0x00000100 },				// 1 s cells
-				new[] { 0x000100D5, -0x00003000, 0x00200000, 0x00020000, 0x00000300 },
+				new[] { 0x000100D5, -0x00003000, 0x00200050, 0x00020000, 0x00000300 },
 				new[] { 0x00050000, 0x00050000 },
 				new[] { 0x00020000, 0x00020000, 0x00020000, 0x00020000 }	// no command table
 			};
@@ -106,7 +106,7 @@ namespace IFOInfo.Tests
 			return sw.ToString();
 		}
 
-		private const string sChain1 = "[Chapters]\n1=0 Chapter 1\n2=1451 Chapter 2\n3=30222 Chapter 3\n";
+		private const string sChain1 = "[Chapters]\n1=0 Chapter 1\n2=1451 Chapter 2\n3=30231 Chapter 3\n";
 		private const string sChain3 = "[Chapters]\n1=0 Chapter 1\n2=2877 Chapter 2\n3=5754 Chapter 3\n4=8631 Chapter 4\n";
 		private const string sDefaultRun = "[Program Chain 1]\n" + sChain1 + "\n[Program Chain 3]\n" + sChain3 + "\n";
 
@@ -192,13 +192,14 @@ namespace IFOInfo.Tests
 
 		/// <summary>
 		/// Chain 1: its first cell is 1 min and 15 frames at 30 per second; its second cell has a
-		/// negative category and adds no time; its last chapter is a 3 s cell and is left out.
+		/// negative category and adds no time; its third is 20 min and 10 frames at 25 per
+		/// second; its last chapter is a 3 s cell and is left out.
 		/// Chain 0 has only 1 s cells, under 1280 ms, and so no chapter text.
 		/// </summary>
 		[Fact]
 		public void ChapterRules()
 		{
-			Assert.Equal("[Chapters]\n1=00:00:00.000 Chapter 1\n2=00:01:00.500 Chapter 2\n3=00:21:00.500 Chapter 3\n",
+			Assert.Equal("[Chapters]\n1=00:00:00.000 Chapter 1\n2=00:01:00.500 Chapter 2\n3=00:21:00.900 Chapter 3\n",
 				Run("-h", "-p", "1", m_sFile));
 			Assert.Equal("", Run("-p", "0", m_sFile));
 		}
