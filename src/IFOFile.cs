@@ -261,7 +261,7 @@ namespace IFOInfo
 			// parsed first.
 			m_I_MAT.baVTSMAudioAttr			= Bytes2DAt(iSector, 260, m_I_MAT.bVTSMNumAudio, 8);
 			m_I_MAT.bVTSMNumSBStreams		= ByteAt(iSector, 341);
-			m_I_MAT.baVTSVTSMSubAttr		= Bytes2DAt(iSector, 342, m_I_MAT.bVTSMNumSBStreams, 6);
+			m_I_MAT.baVTSMSubAttr			= Bytes2DAt(iSector, 342, m_I_MAT.bVTSMNumSBStreams, 6);
 			m_I_MAT.iVTSTT_VOBSVidAttr		= ShortAt(iSector, 512);
 			m_I_MAT.bVTSTT_VOBSNumAudio		= ByteAt(iSector, 515);
 			m_I_MAT.baVTSTT_VOBSAudAttr		= Bytes2DAt(iSector, 516, m_I_MAT.bVTSTT_VOBSNumAudio, 8);
@@ -474,7 +474,7 @@ namespace IFOInfo
 			{ AddError("Invalid MAPTI format [{0}]", ex.Message); return(false); }
 			
 			try
-			{ Parse_VTS_ATRT(m_I_MAT.iVS_ATRT_Start); }
+			{ Parse_VTS_ATRT(m_I_MAT.iVTS_ATRT_Start); }
 			catch (System.Exception ex)
 			{ AddError("Invalid VTS_ATRT format [{0}]", ex.Message); return(false); }
 			

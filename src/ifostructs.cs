@@ -222,7 +222,7 @@ namespace IFOInfo
 		public int  iVTS_PTT_SRPT_Start;				//  0xC8  U32
 		public int  iVTSM_PGCI_UT_Start;				//  0xD0  U32
 		public int  iVTS_PGCIT_Start;					//  0xD4  U32
-		public int  iVS_ATRT_Start;						//  0xD8  U32
+		public int  iVTS_ATRT_Start;					//  0xD8  U32
 		public int  iVTS_TMAPT_Start;					//  0xE0  U32
 		public int  iVTSM_C_ADT_Start;					//  0xE8  U32
 		public int  iVTSM_VOBU_ADMAP_Start;				//  0xEC  U32
@@ -239,7 +239,7 @@ namespace IFOInfo
 		/// <summary>
 		/// The expected shape is [32, 6]: 32 sub-picture streams with 6 bytes each.
 		/// </summary>
-		public byte[,]	baVTSVTSMSubAttr;				//	0x156 U08[32][6]
+		public byte[,]	baVTSMSubAttr;					//	0x156 U08[32][6]
 
 		public short	iVTSTT_VOBSVidAttr;				//  0x200 U16
 		public byte		bVTSTT_VOBSNumAudio;			//  0x202 U08
