@@ -87,16 +87,16 @@ namespace IFOInfo
 
 			// Holds which option is still waiting for its value, so that the next argument is
 			// taken as that value instead of being parsed as a switch or a file name.
-			NextArg t = NextArg.None;
+			NextArg nxtArg = NextArg.None;
 
 			for (; iArg < args.Length; iArg++)
 			{
 				// Is the last option expecting a value?
-				if (t != NextArg.None)
+				if (nxtArg != NextArg.None)
 				{
 					// The value is converted without raising an exception, so a bad number quietly
 					// becomes 0. For example "-p x" sets PGC to 0, not to the default of -1.
-					switch(t)
+					switch(nxtArg)
 					{
 						case NextArg.ProgramChain:
 							PGC = IIGlobal.ToInt(args[iArg]);
@@ -109,7 +109,7 @@ namespace IFOInfo
 							break;
 					}
 
-					t = NextArg.None;
+					nxtArg = NextArg.None;
 					// The value has been consumed, so it must not also fall through to switch
 					// parsing or become the file name.
 					continue;
@@ -122,7 +122,7 @@ namespace IFOInfo
 				{
 					// Several letters can share one switch, as in "-chl". Only the last
 					// value-taking letter in the group gets the following argument.
-					t = this.ParseOptions(ref iArg, args[iArg].Substring(1));
+					nxtArg = this.ParseOptions(ref iArg, args[iArg].Substring(1));
 					continue;
 				}
 				
