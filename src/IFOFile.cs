@@ -82,7 +82,6 @@ namespace IFOInfo
 			// accessors anyway.
 			m_ifoData = br.ReadBytes((int) br.BaseStream.Length);
 			br.Close();
-			br = null;
 
 			m_bValid = ParseSectors();
 		}
@@ -100,8 +99,7 @@ namespace IFOInfo
 			{
 				lists[iPGCNum].ProgramChain = iPGCNum;
 				lists[iPGCNum].iNumChapters = 0;
-				string sList = "";
-				sList += String.Format("[Chapters]\n");
+				string sList = "[Chapters]\n";
 
 				PGC pgc = m_PGCIT.arrayPGCI_SRP[iPGCNum].pgc;
 				int iTime = 0;	// Accumulates the playback time in MS
@@ -577,8 +575,6 @@ namespace IFOInfo
 
 			vtsm.iNumPGCI_SRP				= ShortAt(iSector, iOffset);
 			vtsm.iVTSM_LU_EA_End			= ShortAt(iSector, iOffset + 4);
-			vtsm.arrayPGCI_SRP = new PGCI_SRP[vtsm.iNumPGCI_SRP];
-			// The parser builds its own array, so the array allocated just before it is replaced.
 			vtsm.arrayPGCI_SRP = ParsePGCI_SRP(iSector, iOffset, vtsm.iNumPGCI_SRP);
 			
 			return vtsm;
